@@ -89,9 +89,9 @@ namespace UnityEngine
             if (!obj) return;
             if (obj is GameObject g)
             {
-                foreach (var child in g.transform.children.ToList()) DestroyImmediate(child.gameObject);
-                foreach (var component in g.components.ToList()) DestroyImmediate(component);
                 g.transform.parentT?.children.Remove(g.transform);
+                foreach (var child in g.transform.children.ToList()) DestroyImmediate(child.gameObject);
+                foreach (var component in g.components.AsEnumerable().Reverse().ToList()) DestroyImmediate(component);
             }
             else if (obj is Component component)
             {
@@ -528,17 +528,20 @@ namespace UnityEngine
 
     public static class Physics
     {
-        // The nearest enabled box on the mask's layers that the ray meets within maxDistance.
+        // The nearest enabled box on the mask's layers that the ray meets within maxDistance, in the
+        // calling peer's world: a copy that another peer spawned is not there.
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
             hitInfo = default;
-            float best = maxDistance;
+            float best = float.MaxValue;
             foreach (var box in Object.live.OfType<BoxCollider>().Where(b => b.enabled && b.gameObject.activeInHierarchy && (layerMask & 1 << b.gameObject.layer) != 0))
             {
+                var spawner = box.GetComponentInParent<NetworkObject>()?.manager;
+                if (spawner && spawner != NetworkManager.Singleton) continue;
                 // In the box's own space the distance along the ray stays the world distance.
                 Vector3 start = box.transform.InverseTransformPoint(origin), step = box.transform.InverseTransformPoint(origin + direction.normalized) - start;
                 Vector3 low = box.center - box.size * .5f, high = box.center + box.size * .5f;
-                float near = 0, far = best;
+                float near = 0, far = maxDistance;
                 for (int i = 0; i < 3; i++)
                     if (Math.Abs(step[i]) < 1e-9f) { if (start[i] < low[i] || start[i] > high[i]) near = float.MaxValue; }
                     else
@@ -547,7 +550,7 @@ namespace UnityEngine
                         near = Math.Max(near, Math.Min(a, b));
                         far = Math.Min(far, Math.Max(a, b));
                     }
-                if (near > far) continue;
+                if (near > far || near >= best) continue;
                 best = near;
                 hitInfo.collider = box;
             }
