@@ -6,7 +6,7 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum AudioType { OGGVORBIS = 14 }
+    public enum AudioType { OGGVORBIS }
 
     public sealed class AudioClip : Object
     {
@@ -49,7 +49,7 @@ namespace UnityEngine.Networking
 
     public sealed class UnityWebRequest : IDisposable
     {
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+        public enum Result { InProgress, Success, ConnectionError, DataProcessingError }
 
         readonly string uri;
         internal UnityWebRequest(string uri, DownloadHandler downloadHandler) { this.uri = uri; this.downloadHandler = downloadHandler; }

@@ -38,7 +38,7 @@ public class GrabbableObject : NetworkBehaviour
 
     public virtual void ItemActivate(bool used, bool buttonDown = true) { }
 
-    /// <summary>The host's use key on the held item.</summary>
+    // The host's use key on the held item.
     public void UseItemOnClient(bool buttonDown = true)
     {
         if (itemProperties.automaticallySetUsingPower) isBeingUsed = !isBeingUsed;
@@ -97,7 +97,7 @@ namespace GameNetcodeStuff
         public GrabbableObject[] ItemSlots = new GrabbableObject[4];
         public int currentItemSlot;
 
-        /// <summary>The host's grab key: the item that the camera looks at goes into hand, and what was in hand into a pocket.</summary>
+        // The host's grab key: the item that the camera looks at goes into hand, what was there into a pocket.
         public void BeginGrabObject()
         {
             var eye = gameplayCamera.transform;
@@ -114,7 +114,7 @@ namespace GameNetcodeStuff
             SwitchToItemSlot(slot);
         }
 
-        /// <summary>The host's scroll: what is in hand goes into its pocket, and what is in the slot into hand.</summary>
+        // The host's scroll: what is in hand goes into its pocket, what is in the slot into hand.
         public void SwitchToItemSlot(int slot)
         {
             var held = currentlyHeldObjectServer;
@@ -158,7 +158,7 @@ public sealed class StartOfRound : MonoBehaviour
     public int randomMapSeed = 1;
     void Awake() => Instance = this;
 
-    /// <summary>A new round, with a new map seed.</summary>
+    // A new round, with a new map seed.
     public void StartGame() => randomMapSeed = new System.Random().Next(2, 100000000);
 }
 
@@ -169,7 +169,7 @@ public sealed class Terminal : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     private string RemovePunctuation(string s) => new string(s.Where(c => !char.IsPunctuation(c)).ToArray()).ToLower();
 
-    /// <summary>The host's part: a typed sentence that names a shop item buys it, and the item appears in front of the player.</summary>
+    // The host's part: a typed sentence that names a shop item buys it; it appears in front of the player.
     public GrabbableObject OnSubmit(string sentence)
     {
         string[] words = RemovePunctuation(sentence).Split(' ');
@@ -183,7 +183,7 @@ public sealed class Terminal : MonoBehaviour
     }
 }
 
-/// <summary>Stand-in only: builds the vanilla scene, and joins a second peer.</summary>
+// Stand-in only: builds the vanilla scene, and joins a second peer.
 public static class Vanilla
 {
     public static void Build()
@@ -203,7 +203,6 @@ public static class Vanilla
         box.propColliders = new Collider[] { collider };
         var body = new GameObject("BoomboxBody");
         body.transform.SetParent(prefab.transform, false);
-        body.AddComponent<MeshFilter>();
         box.mainObjectRenderer = body.AddComponent<MeshRenderer>();
         box.mainObjectRenderer.sharedMaterial = new Material("_BaseColorMap", "_BaseColor", "_EmissiveColorMap", "_EmissiveColor") { name = "BoomboxMat" };
         NetworkPrefabs.Register(prefab, "BoomboxItem");
@@ -241,13 +240,13 @@ public static class Vanilla
             return child;
         }
         player.gameplayCamera = Part("Camera", new Vector3(0, 1.6f, 0)).gameObject.AddComponent<Camera>();
-        player.gameplayCamera.transform.localRotation = Quaternion.LookRotation(new Vector3(0, -1.6f, 1.5f));
+        player.gameplayCamera.transform.localRotation = Quaternion.LookRotation(new Vector3(0, -1.6f, 1.5f), Vector3.up);
         player.upperSpine = Part("UpperSpine", new Vector3(0, 1.35f, -.05f));
         player.localItemHolder = Part("Hand", new Vector3(.3f, 1.1f, .45f));
         return player;
     }
 
-    /// <summary>A second peer: a client NetworkManager that joins the host, and its player on the host.</summary>
+    // A second peer: a client NetworkManager that joins the host, and its player on the host.
     public static NetworkManager Join(out PlayerControllerB player)
     {
         var client = new GameObject("Client NetworkManager").AddComponent<NetworkManager>();

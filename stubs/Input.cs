@@ -5,7 +5,7 @@ namespace UnityEngine.InputSystem.Controls
     public sealed class KeyControl
     {
         public bool wasPressedThisFrame { get; private set; }
-        /// <summary>Stand-in only: the host presses the key for the next frame.</summary>
+        // Stand-in only: the host presses the key for the next frame.
         public void Press() => wasPressedThisFrame = true;
         internal void Release() => wasPressedThisFrame = false;
     }

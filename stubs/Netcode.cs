@@ -9,7 +9,7 @@ using UnityEngine;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp }
+    public enum Allocator { Temp }
 }
 
 namespace Unity.Netcode
@@ -37,7 +37,7 @@ namespace Unity.Netcode
         internal readonly Dictionary<ulong, NetworkObject> spawned = new Dictionary<ulong, NetworkObject>();
         internal ulong nextObjectId = 1;
 
-        /// <summary>The peer whose object runs a message or receives one, else the first manager made.</summary>
+        // The peer whose object runs a message or receives one, else the first manager made.
         public static NetworkManager Singleton => scope ? scope : first;
         public const ulong ServerClientId = 0;
         public bool IsServer { get; private set; }

@@ -54,9 +54,9 @@ namespace UnityEngine.UI
 
 namespace TMPro
 {
-    public enum FontStyles { Normal = 0, Bold = 1 }
-    public enum TextAlignmentOptions { Left = 513 }
-    public enum TextOverflowModes { Overflow = 0 }
+    public enum FontStyles { Normal }
+    public enum TextAlignmentOptions { Left }
+    public enum TextOverflowModes { Overflow }
 
     public sealed class TMP_FontAsset : Object { }
 

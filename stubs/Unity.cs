@@ -12,7 +12,7 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { None }
 
     public class Object
     {
@@ -196,9 +196,7 @@ namespace UnityEngine
         public int order { get; }
     }
 
-    /// <summary>
-    /// Stand-in only: the player loop. The host runs one frame of the given length with Frame.
-    /// </summary>
+    // Stand-in only: the player loop. The host runs one frame of the given length with Frame.
     public static class Engine
     {
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -235,7 +233,6 @@ namespace UnityEngine
         public static void Frame(float seconds = 0.02f)
         {
             Time.frameCount++;
-            Time.deltaTime = seconds;
             Time.timeAsDouble += seconds;
             foreach (var source in Object.live.OfType<AudioSource>().ToList()) source.Advance(seconds);
             var all = Object.live.OfType<MonoBehaviour>().OrderBy(b => b.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0).ToList();
@@ -250,9 +247,7 @@ namespace UnityEngine
     public static class Time
     {
         public static int frameCount { get; internal set; }
-        public static float deltaTime { get; internal set; }
         public static double timeAsDouble { get; internal set; }
-        public static float time => (float)timeAsDouble;
     }
 
     public static class Debug
@@ -386,7 +381,6 @@ namespace UnityEngine
             return new Quaternion((z.x + x.z) / s, (z.y + y.z) / s, s / 4, (x.y - y.x) / s);
         }
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
     }
 
     public struct Color
@@ -435,14 +429,7 @@ namespace UnityEngine
         public Vector3[] vertices, normals;
         public Vector2[] uv;
         public int[] triangles;
-        public Bounds bounds { get; private set; }
-
-        public void RecalculateBounds()
-        {
-            var result = new Bounds(vertices.FirstOrDefault(), Vector3.zero);
-            foreach (var v in vertices) result.Encapsulate(v);
-            bounds = result;
-        }
+        public void RecalculateBounds() { }
     }
 
     public sealed class MeshFilter : Component
@@ -482,7 +469,7 @@ namespace UnityEngine
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
     }
 
-    public enum TextureFormat { RGBA32 = 4 }
+    public enum TextureFormat { RGBA32 }
     public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
@@ -561,7 +548,7 @@ namespace UnityEngine
     public sealed class Camera : Behaviour
     {
         internal readonly List<MeshRenderer> drawn = new List<MeshRenderer>();
-        /// <summary>Stand-in only: the renderers this camera drew in the last frame.</summary>
+        // Stand-in only: the renderers this camera drew in the last frame.
         public IReadOnlyList<MeshRenderer> drawnRenderers => drawn;
     }
 }
