@@ -23,15 +23,13 @@ namespace UnityEngine
         public void Play() => isPlaying = clip;
         public void Stop() { isPlaying = false; time = 0; }
 
-        // The time runs with the frames; the source stops at its clip's end.
+        // The time runs with the frames; the source stops at its clip's end (no clip here loops).
         internal void Advance(float seconds)
         {
             if (!isPlaying) return;
             if (!clip) { Stop(); return; }
             time += seconds * pitch;
-            if (time < clip.length) return;
-            if (loop) time %= clip.length;
-            else Stop();
+            if (time >= clip.length) Stop();
         }
     }
 }

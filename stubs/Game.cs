@@ -139,7 +139,7 @@ public sealed class GameNetworkManager : MonoBehaviour
     void Start()
     {
         var network = NetworkManager.Singleton;
-        network.StartHost();
+        if (!network.StartHost()) return;
         localPlayerController.NetworkObject.Spawn();
         network.ConnectedClients[NetworkManager.ServerClientId].PlayerObject = localPlayerController.NetworkObject;
     }

@@ -24,7 +24,6 @@ namespace Unity.Netcode
 
     public sealed class NetworkClient
     {
-        public ulong ClientId;
         public NetworkObject PlayerObject;
     }
 
@@ -55,6 +54,7 @@ namespace Unity.Netcode
 
         public bool StartHost()
         {
+            if (IsListening) return false;
             IsServer = IsListening = true;
             CustomMessagingManager = new CustomMessagingManager(this);
             ConnectedClients[ServerClientId] = new NetworkClient();
@@ -67,7 +67,7 @@ namespace Unity.Netcode
             LocalClientId = (ulong)server.ConnectedClients.Count;
             IsListening = true;
             CustomMessagingManager = new CustomMessagingManager(this);
-            server.ConnectedClients[LocalClientId] = new NetworkClient { ClientId = LocalClientId };
+            server.ConnectedClients[LocalClientId] = new NetworkClient();
             server.peers[LocalClientId] = this;
             foreach (var o in server.spawned.Values.ToList()) o.Replicate(this);
             return true;
