@@ -192,11 +192,12 @@ public static class Vanilla
 
         var item = new Item { name = "Boombox", itemName = "Boombox", creditsWorth = 60, automaticallySetUsingPower = true, toolTips = new[] { "Toggle music : [RMB]" } };
         var prefab = new GameObject("BoomboxItem") { layer = 6 };
+        prefab.AddComponent<NetworkObject>();
+        NetworkPrefabs.Register(prefab, "BoomboxItem");
         var box = prefab.AddComponent<BoomboxItem>();
         box.itemProperties = item;
         box.boomboxAudio = prefab.AddComponent<AudioSource>();
         box.boomboxAudio.clip = new AudioClip { name = "Boombox music", length = 30 };
-        prefab.AddComponent<NetworkObject>();
         var collider = prefab.AddComponent<BoxCollider>();
         collider.center = new Vector3(0, .17f, 0);
         collider.size = new Vector3(.6f, .34f, .2f);
@@ -205,7 +206,6 @@ public static class Vanilla
         body.transform.SetParent(prefab.transform, false);
         box.mainObjectRenderer = body.AddComponent<MeshRenderer>();
         box.mainObjectRenderer.sharedMaterial = new Material("_BaseColorMap", "_BaseColor", "_EmissiveColorMap", "_EmissiveColor") { name = "BoomboxMat" };
-        NetworkPrefabs.Register(prefab, "BoomboxItem");
         item.spawnPrefab = prefab;
 
         new GameObject("GameNetworkManager").AddComponent<GameNetworkManager>().localPlayerController = Player("Player");
