@@ -3,22 +3,15 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection.Emit;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using BepInEx;
 using GameNetcodeStuff;
-using HarmonyLib;
-using LethalLib.Modules;
 using Unity.Collections;
 using UnityEngine.InputSystem;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.Networking;
-using UnityEngine.UI;
 using Object = UnityEngine.Object;
-using TMPro;
 
 /// <summary>
 /// Values travel as ints: Snapshot is 0 and the server accepts only 1 to 7, so reordering the

@@ -1,9 +1,7 @@
 using System.Linq;
 using BepInEx;
-using GameNetcodeStuff;
 using HarmonyLib;
 using LethalLib.Modules;
-using Unity.Netcode;
 using UnityEngine;
 
 [BepInPlugin("welvoto.customizemusic.lc", "CustomizeMusic LC", "1.0.8")]
