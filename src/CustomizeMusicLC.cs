@@ -93,8 +93,7 @@ public sealed class Record : MonoBehaviour {
         // The server is the source of state, so it never asks itself for a snapshot.
         if (network.IsServer) { if (cmd != Cmd.Snapshot) Execute(cmd); return; }
         using var writer = new FastBufferWriter(8, Allocator.Temp);
-        int value = (int)cmd;
-        writer.WriteValueSafe(value); network.CustomMessagingManager.SendNamedMessage(channel, 0, writer);
+        writer.WriteValueSafe((int)cmd); network.CustomMessagingManager.SendNamedMessage(channel, NetworkManager.ServerClientId, writer);
     }
 
     void Receive(ulong sender, FastBufferReader reader) {
@@ -103,14 +102,14 @@ public sealed class Record : MonoBehaviour {
             if (reader.Length - reader.Position != sizeof(int)) return;
             reader.ReadValueSafe(out int value);
             // Snapshot requests are answered without the holder or distance checks.
-            if (value == 0) { SendState(sender); return; }
-            if (value < 1 || value > 7 || !network.ConnectedClients.TryGetValue(sender, out var client) || !client.PlayerObject) return;
+            if (value == (int)Cmd.Snapshot) { SendState(sender); return; }
+            if (value < (int)Cmd.Play || value > (int)Cmd.Louder || !network.ConnectedClients.TryGetValue(sender, out var client) || !client.PlayerObject) return;
             var player = client.PlayerObject.GetComponent<PlayerControllerB>();
             // Only the holder may command a held box. A box that nobody holds accepts commands
             // from players within 5 units.
             if (!player || box.playerHeldBy != player && (box.isHeld || Vector3.Distance(player.transform.position, transform.position) > 5)) return;
             Execute((Cmd)value);
-        } else if (sender == 0) {
+        } else if (sender == NetworkManager.ServerClientId) {
             if (reader.Length - reader.Position < 2 * sizeof(int) + sizeof(bool) + 2 * sizeof(double)) return;
             reader.ReadValueSafe(out int i); reader.ReadValueSafe(out int v);
             reader.ReadValueSafe(out bool p); reader.ReadValueSafe(out double pos); reader.ReadValueSafe(out double at);
