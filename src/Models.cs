@@ -23,14 +23,14 @@ internal static class Models
     /// <summary>
     /// Files are read from the Models folder beside the plugin.
     /// </summary>
-    private static byte[] ReadEmbeddedBytes(string name) =>
+    private static byte[] ReadModelFile(string name) =>
         File.ReadAllBytes(Path.Combine(Folder, "Models", name));
 
     // Decode the cassette model into freshly created Unity meshes, once per session.
     private static List<CassetteMeshPart> LoadCassetteParts()
     {
         if (cachedCassetteParts != null) return cachedCassetteParts;
-        byte[] buf = ReadEmbeddedBytes("cassette_model.bin");
+        byte[] buf = ReadModelFile("cassette_model.bin");
         if (buf == null || buf.Length == 0) return null;
         var parts = new List<CassetteMeshPart>();
         using (var ms = new MemoryStream(buf))
@@ -71,9 +71,9 @@ internal static class Models
 
     // Load a .png shipped beside the plugin as a Texture2D. Linear mode is for numeric
     // maps like the normal map.
-    internal static Texture2D LoadEmbeddedTexture(string fileName, bool smoothFilter = false, bool isNormal = false)
+    internal static Texture2D LoadModelTexture(string fileName, bool smoothFilter = false, bool isNormal = false)
     {
-        var buf = ReadEmbeddedBytes(fileName);
+        var buf = ReadModelFile(fileName);
         if (buf == null || buf.Length == 0) return null;
         // The 2x2 size is replaced by LoadImage. Linear mode skips sRGB conversion for numeric
         // data.
@@ -110,7 +110,7 @@ internal static class Models
         foreach (var slot in new[] { "case", "face", "cyl1", "cyl2" })
         {
             var mat = new Material(cassette);
-            var color = LoadEmbeddedTexture(skin + "_" + slot + ".png", true);
+            var color = LoadModelTexture(skin + "_" + slot + ".png", true);
             // Whichever of these shader properties exists receives the texture.
             foreach (var name in new[] { "_BaseColorMap", "_BaseMap", "_MainTex" })
                 if (mat.HasProperty(name)) mat.SetTexture(name, color);
@@ -118,7 +118,7 @@ internal static class Models
             if (mat.HasProperty("_BaseColor")) mat.SetColor("_BaseColor", Color.white);
             if (slot == "case" && mat.HasProperty("_EmissiveColorMap"))
             {
-                mat.SetTexture("_EmissiveColorMap", LoadEmbeddedTexture(skin + "_glow.png", true));
+                mat.SetTexture("_EmissiveColorMap", LoadModelTexture(skin + "_glow.png", true));
                 mat.SetColor("_EmissiveColor", Color.white * 0.4f);
                 mat.EnableKeyword("_EMISSIVE_COLOR_MAP");
             }
@@ -170,7 +170,7 @@ internal static class Models
         box.itemProperties.restingRotation = Vector3.zero;
 
         // Inventory icon.
-        var tex = LoadEmbeddedTexture(skin + "_icon.png", true);
+        var tex = LoadModelTexture(skin + "_icon.png", true);
         box.itemProperties.itemIcon = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), Vector2.one * 0.5f);
     }
 }
