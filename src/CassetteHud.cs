@@ -12,7 +12,7 @@ public sealed class CassetteHud : MonoBehaviour
     private TextMeshProUGUI title;
     private TextMeshProUGUI baseLine, sweep;
     private RectTransform mask;
-    private TextMeshProUGUI[] slots;
+    private TextMeshProUGUI[] rows;
     private float left, width;
     private Vector2 lastSize;
     /// <summary>
@@ -58,7 +58,7 @@ public sealed class CassetteHud : MonoBehaviour
         if (rows.Length < 3) return;
         // Rebuild when there is no display yet (the Unity null check also catches a destroyed one)
         // or when the HUD swapped its control tip array.
-        if (!active || active.slots != rows)
+        if (!active || active.rows != rows)
         {
             if (active) Destroy(active.gameObject);
             var canvas = rows[1].canvas.rootCanvas.transform;
@@ -71,7 +71,7 @@ public sealed class CassetteHud : MonoBehaviour
             root.layer = rows[1].gameObject.layer;
 
             active = root.AddComponent<CassetteHud>();
-            active.slots = rows;
+            active.rows = rows;
             active.title = Make(rect, rows[1], "Cassette title");
             active.baseLine = Make(rect, rows[2], "Cassette lyric");
             // Copied font sizes are in the sample row's scale; this converts them to canvas scale.
