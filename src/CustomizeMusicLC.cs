@@ -27,7 +27,7 @@ enum Cmd { Snapshot, Play, Pause, Previous, Next, Random, Quieter, Louder }
 public sealed class Record : MonoBehaviour {
     internal static readonly Color SongColor = new Color(1f, 0.92f, 0.45f);
     internal Color Accent => library switch { "困の音箱" => new Color(1f, 0.47f, 0.66f), "infinity音箱" => new Color(0.12f, 0.94f, 0.76f), _ => new Color(1f, 0.62f, 0.26f) };
-    internal Color Highlight => library switch { "困の音箱" => new Color(0.82f, 0.68f, 1f), "infinity音箱" => new Color(0.33333334f, 1f, 1f), _ => Accent };
+    internal Color Highlight => library switch { "困の音箱" => new Color(0.82f, 0.68f, 1f), "infinity音箱" => new Color(1f / 3f, 1f, 1f), _ => Accent };
     static readonly Dictionary<string, string[]> catalogs = new Dictionary<string, string[]>();
     public string library;
     string[] files;
